@@ -268,9 +268,10 @@ namespace LormeDor.Front.DrariLin
                 {
                     if (!isManualCheck)
                     {
-                        // Only the automatic path waits 10 seconds before reading `ResultSum`. A
-                        // manual recheck compares straight away.
+                        // Only the automatic path waits 10 seconds, then re-reads the order for its
+                        // current `ResultSum`. A manual recheck compares straight away.
                         Thread.Sleep(10000);
+                        delivery = PluginContext.Operations.GetDeliveryOrderById(delivery.Id);
                     }
 
                     PluginContext.Log.Info($"Order payments sum from the site: {requiredOrderSum}.");
@@ -306,11 +307,12 @@ namespace LormeDor.Front.DrariLin
                             PluginContext.Log.Info($"Order sum from iiko : {deliveryOrder.ResultSum}");
 
                             // `AddSum` returns true for the entity-conflict cases and false
-                            // otherwise. On true, the loop bound grows by one, which adds another
-                            // recheck.
+                            // otherwise. On true, the loop bound grows by one, up to twice the
+                            // configured number, which adds another recheck after 3 seconds.
                             var addSuccess = AddSum(correctionSum, deliveryOrder);
-                            if (addSuccess)
+                            if (addSuccess && retryCount < 2 * Settings.Default.СorrectionAttemptsNumber)
                             {
+                                Thread.Sleep(3000);
                                 retryCount ++;
                             }
 

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading.Tasks;
 using LormeDor.Front.DrariLin.Properties;
 using Newtonsoft.Json;
 using Resto.Front.Api;
@@ -115,6 +116,22 @@ namespace LormeDor.Front.DrariLin.Tests
         }
 
         [Fact]
+        public void NewOrder_ChangedOnTheFrontDuringTheWait_IsComparedAsItIsAfterIt()
+        {
+            var order = FrontOrder(990);
+            var changed = FrontOrder(1000);
+            changed.Id = order.Id;
+            // The front holds a newer version of the order by the time the plug-in's wait ends.
+            _front.DeliveryOrderChanged.Subscribe(e => _front.DeliveryOrders[_front.DeliveryOrders.IndexOf(order)] = changed);
+            using (StartPlugin(ServiceOrder(order, 1000)))
+            {
+                _front.AddDeliveryOrder(order);
+
+                Assert.Empty(changed.AppliedDiscounts);
+            }
+        }
+
+        [Fact]
         public void Stop_RemovesButtonAndLeavesNewOrders()
         {
             var order = FrontOrder(990);
@@ -163,6 +180,19 @@ namespace LormeDor.Front.DrariLin.Tests
 
             Assert.Empty(Recheck(order, ServiceOrder(order, 1000)));
             Assert.Equal(1050m, order.ResultSum);
+        }
+
+        [Fact]
+        public async Task Recheck_OrderInUseByAnotherUser_EndsAfterLimitedRetries()
+        {
+            Settings.Default.СorrectionAttemptsNumber = 1;
+            var order = FrontOrder(1010);
+            _front.OrdersInUse.Add(order.Id);
+
+            var recheck = Task.Run(() => Recheck(order, ServiceOrder(order, 1000)));
+
+            Assert.Same(recheck, await Task.WhenAny(recheck, Task.Delay(TimeSpan.FromSeconds(30))));
+            Assert.Empty(await recheck);
         }
 
         [Fact]

@@ -8,6 +8,7 @@ using System.Reactive.Subjects;
 using Resto.Front.Api.Data.Common;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Data.Security;
+using Resto.Front.Api.Exceptions;
 using Resto.Front.Api.UI;
 
 namespace Resto.Front.Api.InMemory
@@ -36,6 +37,11 @@ namespace Resto.Front.Api.InMemory
         public List<string> NotificationMessages { get; } = new List<string>();
 
         public bool IsShutDown { get; private set; }
+
+        /// <summary>
+        /// The ids of the orders that another user has open: no discount can be added to them.
+        /// </summary>
+        public List<Guid> OrdersInUse { get; } = new List<Guid>();
 
         public IObservable<EntityChangedEventArgs<IDeliveryOrder>> DeliveryOrderChanged => _deliveryOrderChanged;
 
@@ -108,6 +114,11 @@ namespace Resto.Front.Api.InMemory
 
         public void AddFlexibleSumDiscount(decimal sum, IDiscountType discountType, IDeliveryOrder order, ICredentials credentials)
         {
+            if (OrdersInUse.Contains(order.Id))
+            {
+                throw new EntityAlreadyInUseException();
+            }
+
             var stored = DeliveryOrders.First(x => x.Id == order.Id);
             var applied = new AppliedDiscountItem
             {
