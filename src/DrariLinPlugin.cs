@@ -27,7 +27,9 @@ namespace LormeDor.Front.DrariLin
         private readonly List<Guid> _orderTypesIds;
         private readonly List<Guid> _paymentTypesIds;
 
-        private IDiscountType _discount;
+        // One per thread: a manual recheck and the automatic processing may run AddSum at once.
+        [ThreadStatic]
+        private static IDiscountType _discount;
 
         public DrariLinPlugin()
         {
@@ -76,10 +78,9 @@ namespace LormeDor.Front.DrariLin
                         "Plugin was disabled because DiscountName was not specified in settings.");
                 }
 
-                // This passes if at least one of the two configured discount types is active. The
-                // other type may still be missing.
-                if (discountList.All(d =>
-                    d.Id != Settings.Default.DiscountNamePlusId && d.Id != Settings.Default.DiscountNameMinusId))
+                // Both configured discount types must be active, since either may be applied.
+                if (discountList.All(d => d.Id != Settings.Default.DiscountNamePlusId) ||
+                    discountList.All(d => d.Id != Settings.Default.DiscountNameMinusId))
                 {
                     PluginContext.Operations.AddErrorMessage(
                         "Plugin was disabled because the selected DiscountName was not found among active ones.", "DrariLin");

@@ -42,7 +42,10 @@ namespace LormeDor.Front.DrariLin.TRNClient {
 
                 // Any non-success HTTP status makes GetResponse throw a WebException, which the
                 // catch below turns into null.
-                var response = new StreamReader(((HttpWebResponse)httpWebRequest.GetResponse()).GetResponseStream()).ReadToEnd();
+                string response;
+                using (var webResponse = (HttpWebResponse)httpWebRequest.GetResponse())
+                using (var reader = new StreamReader(webResponse.GetResponseStream()))
+                    response = reader.ReadToEnd();
                 var result = JsonConvert.DeserializeObject<GetTokenResp>(response);
 
                 PluginContext.Log.Info("Responce body: [hidden]");
@@ -91,7 +94,10 @@ namespace LormeDor.Front.DrariLin.TRNClient {
                 PluginContext.Log.Info($"URI: {httpWebRequest.RequestUri}");
                 PluginContext.Log.Info($"Body: {reqStr}");
 
-                var response = new StreamReader(((HttpWebResponse)httpWebRequest.GetResponse()).GetResponseStream()).ReadToEnd();
+                string response;
+                using (var webResponse = (HttpWebResponse)httpWebRequest.GetResponse())
+                using (var reader = new StreamReader(webResponse.GetResponseStream()))
+                    response = reader.ReadToEnd();
                 var result = JsonConvert.DeserializeObject<GetOrdersResp>(response);
 
                 PluginContext.Log.Info($"Responce body: " + response);
@@ -137,7 +143,10 @@ namespace LormeDor.Front.DrariLin.TRNClient {
                 PluginContext.Log.Info($"URI: {httpWebRequest.RequestUri}");
                 PluginContext.Log.Info($"Body: {reqStr}");
 
-                var response = new StreamReader(((HttpWebResponse)httpWebRequest.GetResponse()).GetResponseStream()).ReadToEnd();
+                string response;
+                using (var webResponse = (HttpWebResponse)httpWebRequest.GetResponse())
+                using (var reader = new StreamReader(webResponse.GetResponseStream()))
+                    response = reader.ReadToEnd();
                 var result = JsonConvert.DeserializeObject<GetPaymentsResponse>(response);
 
                 PluginContext.Log.Info($"Responce body: " + response);
