@@ -27,7 +27,7 @@ namespace LormeDor.Front.DrariLin.TRNClient {
                 httpWebRequest.Timeout = 10000;
                 httpWebRequest.ContentType = "application/json";
 
-                var reqStr = JsonConvert.SerializeObject((new GetTokenReq()));
+                var reqStr = JsonConvert.SerializeObject(new GetTokenReq());
                 byte[] bytes = Encoding.UTF8.GetBytes(reqStr);
 
                 using (Stream requestStream = httpWebRequest.GetRequestStream())
@@ -43,7 +43,7 @@ namespace LormeDor.Front.DrariLin.TRNClient {
                 // Any non-success HTTP status makes GetResponse throw a WebException, which the
                 // catch below turns into null.
                 string response;
-                using (var webResponse = (HttpWebResponse)httpWebRequest.GetResponse())
+                using (var webResponse = httpWebRequest.GetResponse())
                 using (var reader = new StreamReader(webResponse.GetResponseStream()))
                     response = reader.ReadToEnd();
                 var result = JsonConvert.DeserializeObject<GetTokenResp>(response);
@@ -83,7 +83,7 @@ namespace LormeDor.Front.DrariLin.TRNClient {
 
                 // The service takes a list of ids, so the single id is wrapped in a one-element
                 // list.
-                var reqStr = JsonConvert.SerializeObject((new GetOrdersReq(new List<string>() { orderId })));
+                var reqStr = JsonConvert.SerializeObject(new GetOrdersReq(new List<string>() { orderId }));
                 byte[] bytes = Encoding.UTF8.GetBytes(reqStr);
 
                 using (Stream requestStream = httpWebRequest.GetRequestStream())
@@ -95,7 +95,7 @@ namespace LormeDor.Front.DrariLin.TRNClient {
                 PluginContext.Log.Info($"Body: {reqStr}");
 
                 string response;
-                using (var webResponse = (HttpWebResponse)httpWebRequest.GetResponse())
+                using (var webResponse = httpWebRequest.GetResponse())
                 using (var reader = new StreamReader(webResponse.GetResponseStream()))
                     response = reader.ReadToEnd();
                 var result = JsonConvert.DeserializeObject<GetOrdersResp>(response);
@@ -132,7 +132,7 @@ namespace LormeDor.Front.DrariLin.TRNClient {
                 // A new token is requested here as well; nothing is cached between calls.
                 httpWebRequest.Headers.Add("Authorization", "Bearer " + GetToken());
 
-                var reqStr = JsonConvert.SerializeObject((new GetPaymentsRequest()));
+                var reqStr = JsonConvert.SerializeObject(new GetPaymentsRequest());
                 byte[] bytes = Encoding.UTF8.GetBytes(reqStr);
 
                 using (Stream requestStream = httpWebRequest.GetRequestStream())
@@ -144,7 +144,7 @@ namespace LormeDor.Front.DrariLin.TRNClient {
                 PluginContext.Log.Info($"Body: {reqStr}");
 
                 string response;
-                using (var webResponse = (HttpWebResponse)httpWebRequest.GetResponse())
+                using (var webResponse = httpWebRequest.GetResponse())
                 using (var reader = new StreamReader(webResponse.GetResponseStream()))
                     response = reader.ReadToEnd();
                 var result = JsonConvert.DeserializeObject<GetPaymentsResponse>(response);
