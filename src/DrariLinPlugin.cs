@@ -310,8 +310,8 @@ namespace LormeDor.Front.DrariLin
                             // `AddSum` returns true for the entity-conflict cases and false
                             // otherwise. On true, the loop bound grows by one, up to twice the
                             // configured number, which adds another recheck after 3 seconds.
-                            var addSuccess = AddSum(correctionSum, deliveryOrder);
-                            if (addSuccess && retryCount < 2 * Settings.Default.СorrectionAttemptsNumber)
+                            var entityConflict = AddSum(correctionSum, deliveryOrder);
+                            if (entityConflict && retryCount < 2 * Settings.Default.СorrectionAttemptsNumber)
                             {
                                 Thread.Sleep(3000);
                                 retryCount ++;
